@@ -236,7 +236,7 @@ namespace SupremaWrapper
                     throw new Exception("Não há templates para identificação");
 
                 int match = -1;
-                UFM_STATUS status = Propriedades.m_Matcher.IdentifyMT(digital, Propriedades.templates.Length, Propriedades.templates,
+                UFM_STATUS status = Propriedades.m_Matcher.IdentifyMT(digital, digital.Length, Propriedades.templates,
                        Propriedades.templateSizeArray, Propriedades.templateNum, Propriedades.timeOutIdentify, out match);
 
                 if (status != UFM_STATUS.UFM_ERR_OK)
