@@ -41,6 +41,9 @@ namespace SupremaWrapper.Tests
             wrapper.ConfigurarConexao("Provider=Microsoft.Jet.OLEDB.4.0;", 5000);
             Assert.Equal(-1, wrapper.InicializarConexao());
             Assert.StartsWith("Erro ao conectar ao banco de dados", wrapper.UltimoErro());
+
+            wrapper.ConfigurarConexao("Data Source=" + arquivo, 5000);
+            Assert.Equal(0, wrapper.DigitalJaCadastrada(7));
         }
 
         [Fact]

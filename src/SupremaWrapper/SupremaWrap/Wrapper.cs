@@ -319,7 +319,7 @@ namespace SupremaWrapper
             if (Propriedades.m_Database != null)
                 return;
 
-            Propriedades.m_Database = new UFDatabase();
+            UFDatabase database = new UFDatabase();
 
             if (Propriedades.conexaoDataBase == "")
             {
@@ -329,11 +329,12 @@ namespace SupremaWrapper
 
             RegistrarLog("carregar database conexao = " + OcultarSenha(Propriedades.conexaoDataBase));
 
-            UFD_STATUS status = Propriedades.m_Database.Open(Propriedades.conexaoDataBase, null, null);
+            UFD_STATUS status = database.Open(Propriedades.conexaoDataBase, null, null);
             if (status != UFD_STATUS.UFD_ERR_OK) 
                 throw new Exception("Erro ao conectar ao banco de dados - " + PegMotivoErro(status) 
                     + " conexão utilizada : " + OcultarSenha(Propriedades.conexaoDataBase));
 
+            Propriedades.m_Database = database;
             return;
         }
 
@@ -355,7 +356,9 @@ namespace SupremaWrapper
             int[] templateSizeArray = null;
             int templateNum1 = 0;
             int[] serialArray = null;
-            Propriedades.m_Database.GetTemplateListWithSerial(out templates, out templateSizeArray, out templateNum1, out serialArray);
+            UFD_STATUS status = Propriedades.m_Database.GetTemplateListWithSerial(out templates, out templateSizeArray, out templateNum1, out serialArray);
+            if (status != UFD_STATUS.UFD_ERR_OK)
+                throw new Exception("Erro ao executar GetTemplateListWithSerial - " + PegMotivoErro(status));
 
             Propriedades.templates = templates;
             Propriedades.templateSizeArray = templateSizeArray;
