@@ -67,7 +67,7 @@ namespace SupremaWrapper
                 {
                     UFD_STATUS status = Propriedades.m_Database.Close();
 
-                    if (status != 0)
+                    if (status != UFD_STATUS.UFD_ERR_OK)
                         throw new Exception("falha ao executar Close - " + PegMotivoErro(status));
                 }
 
@@ -289,7 +289,7 @@ namespace SupremaWrapper
         public void HabilitarLog(int habilitar, string localLog)
         {
             Propriedades.localLog = localLog;
-            Propriedades.habilitarLog = habilitar == 1 ? true : false;
+            Propriedades.habilitarLog = habilitar == 1;
         }
 
         private void RegistrarLog(string lines)
@@ -354,15 +354,15 @@ namespace SupremaWrapper
 
             byte[][] templates = null;
             int[] templateSizeArray = null;
-            int templateNum1 = 0;
+            int templateNum = 0;
             int[] serialArray = null;
-            UFD_STATUS status = Propriedades.m_Database.GetTemplateListWithSerial(out templates, out templateSizeArray, out templateNum1, out serialArray);
+            UFD_STATUS status = Propriedades.m_Database.GetTemplateListWithSerial(out templates, out templateSizeArray, out templateNum, out serialArray);
             if (status != UFD_STATUS.UFD_ERR_OK)
                 throw new Exception("Erro ao executar GetTemplateListWithSerial - " + PegMotivoErro(status));
 
             Propriedades.templates = templates;
             Propriedades.templateSizeArray = templateSizeArray;
-            Propriedades.templateNum = templateNum1;
+            Propriedades.templateNum = templateNum;
             Propriedades.serialArray = serialArray;
 
             sw.Stop();
